@@ -85,6 +85,7 @@ public class DefaultAgent : Agent
     {
         var continuosActionsOut = actionBuffers.ContinuousActions;
         _movement = new Vector2(continuosActionsOut[0], continuosActionsOut[1]);
+        if (_shoot) Shoot();
 
         MoveAgent();
     }
