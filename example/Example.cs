@@ -24,7 +24,7 @@ public static class Example
         body.transform.localPosition = new Vector3(0, 1, 0);
         body.AddComponent<Rigidbody>();
         var agent = body.AddComponent<DefaultAgent>();
-        manager.SendMessage("Start");
+        Physics.Simulate(0); // the first frame starts the scripts
         agent.LazyInitialize();
         return agent;
     }

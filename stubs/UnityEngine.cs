@@ -53,7 +53,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> All = new List<GameObject>();
         internal readonly List<Component> Components = new List<Component>();
         public string name, tag;
-        public bool activeSelf = true;
+        public bool activeSelf = true, started;
         public readonly Transform transform;
 
         public GameObject(string name) { this.name = name; transform = new Transform { gameObject = this }; All.Add(this); }
@@ -64,7 +64,6 @@ namespace UnityEngine
         public void SetActive(bool value) => activeSelf = value;
         public bool CompareTag(string value) => tag == value;
 
-        // Calls the named method, public or private, on each component.
         public void SendMessage(string methodName, object value = null)
         {
             foreach (var component in Components.ToArray())
@@ -105,7 +104,7 @@ namespace UnityEngine
             foreach (var component in original.Components)
                 clone.Add(component.Copy());
             clone.transform.parent = parent;
-            clone.SendMessage("Start");
+            clone.SendMessage("Awake");
             return clone;
         }
 
@@ -122,6 +121,7 @@ namespace UnityEngine
     {
         public static void Simulate(float step)
         {
+            foreach (var g in GameObject.All.Where(g => g.activeSelf && !g.started).ToList()) { g.started = true; g.SendMessage("Start"); }
             var bodies = GameObject.All.Where(g => g.activeSelf && g.GetComponent<Rigidbody>() != null).ToList();
             foreach (var body in bodies)
                 body.transform.localPosition += body.GetComponent<Rigidbody>().linearVelocity * step;

@@ -22,6 +22,7 @@ public class AgentTests
     {
         var agent = Example.BuildScene(1);
         var offset = Example.Pellets(agent)[0].transform.localPosition - agent.transform.localPosition;
+        Physics.Simulate(0);
         agent.gameObject.SendMessage("OnMove", new InputValue(new Vector2(3, 4)));
         agent.RequestDecision();
         var expected = new[] { 0, 0, 1.2f / 25 / 1.06f, 1.6f / 25 / 1.06f, offset.x / 96, offset.z / 96 };

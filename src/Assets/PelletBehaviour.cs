@@ -3,8 +3,8 @@ using UnityEngine;
 
 public class PelletBehaviour : MonoBehaviour
 {
-    // Start is called once before the first execution of Update after the MonoBehaviour is created
-    void Start()
+    // Awake is called once when the MonoBehaviour is created
+    void Awake()
     {
         SetPosition();
     }
