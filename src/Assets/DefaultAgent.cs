@@ -83,8 +83,8 @@ public class DefaultAgent : Agent
     // Perform Actions and Receive Rewards
     public override void OnActionReceived(ActionBuffers actionBuffers)
     {
-        var continuosActionsOut = actionBuffers.ContinuousActions;
-        _movement = new Vector2(continuosActionsOut[0], continuosActionsOut[1]);
+        var continuousActions = actionBuffers.ContinuousActions;
+        _movement = new Vector2(continuousActions[0], continuousActions[1]);
         if (_shoot) Shoot();
 
         MoveAgent();
